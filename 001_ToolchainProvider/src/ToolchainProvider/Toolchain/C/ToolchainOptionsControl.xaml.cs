@@ -1,0 +1,47 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.IO;
+using Atmel.Studio.Extensibility.Toolchain;
+using CVUtils;
+
+namespace ToolchainProvider.Toolchain.C
+{
+    /// <summary>
+    /// This interaction logic for ToolchainOptionsControl.xaml
+    /// </summary>
+    public partial class ToolchainOptionsControl : UserControl
+    {       
+        /// <summary>
+        /// This field is static, so every control instance shares the most recently loaded project
+        /// file name.
+        /// </summary>
+        static string CVPrjFile;
+        
+        public ToolchainOptionsControl()
+        {
+            this.InitializeComponent();
+        }
+
+        private void button1_Click(object sender, RoutedEventArgs e)
+        {
+            ProjectUtils.ConfigureCVProject();
+        }
+
+        public void Load(string setting)
+        {
+            var compilerOptions = CVProjectToolchainOptionsSerializer.GetProjectToolchainOptions(setting);
+            string tempString = compilerOptions.CCompiler.MiscellaneousSettings;
+            // Surrounding quotes are removed and only the file name is kept, so any directory is
+            // dropped when the setting is saved again.
+            CVPrjFile = Path.GetFileName(tempString.Trim('"'));
+        }
+
+        public string SettingToSave()
+        {
+            var compilerOptions = new CVProjectToolchainOptions();
+            compilerOptions.CCompiler.MiscellaneousSettings = CVPrjFile;
+            return CVProjectToolchainOptionsSerializer.GetXML(compilerOptions);
+        }
+    }
+}
