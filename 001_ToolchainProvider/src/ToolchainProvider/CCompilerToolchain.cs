@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using Atmel.Studio.Extensibility.Toolchain;
 using ToolchainProvider.Toolchain.C;
-using Toolchain.Help;
 using Toolchain.Provider.CLanguage;
-using Toolchain.Provider.AVR8;
-using Atmel.Shell.Extensibility;
-using Atmel.Studio.Extensibility.Framework.Services;
 using Microsoft.VisualStudio.Shell;
-using Atmel.Studio.Services.Setup;
 
 namespace ToolchainProvider
 {

@@ -11,8 +11,6 @@ using Microsoft.Build.Framework;
 using Microsoft.Build.Utilities;
 
 using ToolchainProvider;
-using Atmel.Assembly;
-using Atmel.Studio.Services.Device;
 using Microsoft.CSharp.RuntimeBinder;
 using CVUtils;
 
@@ -72,9 +70,8 @@ namespace CVBuildTargets
         {
             get
             {
-                // The toolchain is resolved once and cached. GenerateFullPathToTool reads the
-                // field directly, so it depends on this property having been read first, which
-                // GetCommandLine does.
+                // The toolchain is resolved once and cached. The engine asks for the tool path
+                // before the command line, so GenerateFullPathToTool reads this property too.
                 if (_toolchain == null)
                     _toolchain = Atmel.Studio.Services.ATServiceProvider.ToolchainService.GetCCompilerToolchain(ToolchainName, ToolchainFlavour);
                 return _toolchain;
@@ -83,7 +80,7 @@ namespace CVBuildTargets
 
         protected sealed override string GenerateFullPathToTool()
         {
-            return _toolchain.Compiler.FullPath;
+            return ToolChain.Compiler.FullPath;
         }
 
         protected sealed override string GenerateCommandLineCommands()
@@ -97,7 +94,7 @@ namespace CVBuildTargets
         {
             get
             {
-                return Path.GetFileNameWithoutExtension(GenerateFullPathToTool());
+                return Path.GetFileName(GenerateFullPathToTool());
             }
         }
 

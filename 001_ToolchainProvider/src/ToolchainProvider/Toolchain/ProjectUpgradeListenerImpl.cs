@@ -73,11 +73,11 @@ namespace ToolchainProvider.Toolchain
                 PrjFileUpdater updater = new PrjFileUpdater(prjFile);
                 List<string> files = new List<string>(project.GetFiles());
                 int index = 0;
-                foreach (string file in files)
+                foreach (string file in files.ToArray())
                 {
                     if (file.IndexOf(".\\") == 0)
                     {
-                        files[index].Remove(0, 2);
+                        files[index] = files[index].Remove(0, 2);
                     }
                     index++;
                 }

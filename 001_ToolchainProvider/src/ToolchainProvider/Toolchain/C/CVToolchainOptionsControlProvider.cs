@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Atmel.Studio.Extensibility.Shell;
 using Atmel.Studio.Extensibility.Toolchain;
 
 namespace ToolchainProvider.Toolchain.C

@@ -5,7 +5,6 @@ namespace EnvDTE {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("90813589-FE21-4AA4-A2E5-053FD274E980")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface Configuration {
         
         string ConfigurationName {
@@ -21,7 +20,6 @@ namespace EnvDTE {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("9043FDA1-345B-4364-900F-BC8598EB8E4F")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Reflection.DefaultMemberAttribute("Item")]
     public interface ConfigurationManager : System.Collections.IEnumerable {
         
@@ -38,7 +36,6 @@ namespace EnvDTE {
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("866311E6-C887-4143-9833-645F5B93F6F1")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Reflection.DefaultMemberAttribute("Name")]
     public interface Project {
         
@@ -58,7 +55,6 @@ namespace EnvDTE {
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("4CC8CCF5-A926-4646-B17F-B4940CAED472")]
     [System.Reflection.DefaultMemberAttribute("Item")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface Properties : System.Collections.IEnumerable {
 
         /// <summary>
@@ -72,7 +68,6 @@ namespace EnvDTE {
     
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("7B988E06-2581-485E-9322-04881E0600D0")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Reflection.DefaultMemberAttribute("Value")]
     public interface Property {
         
