@@ -362,8 +362,9 @@ namespace CVBuildTargets
                 }
                 else
                 {
-                    // this part with error marker is fully handled
-                    messageBegin = 0;
+                    // this part with error marker is fully handled: the text after the marker
+                    // is kept as it is
+                    messageBegin = nextOffset;
                     noFilePath = true;
                 }
             }
