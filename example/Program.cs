@@ -76,7 +76,8 @@ namespace IdeHost
         public static int Main(string[] args)
         {
             string command = args.Length > 0 ? args[0] : "";
-            if ((command == "toolchains") != (args.Length == 1) || (command == "new" && args.Length != 4) || (command == "device" && args.Length != 3))
+            int needed = command == "toolchains" ? 1 : command == "new" ? 4 : command == "device" ? 3 : 2;
+            if (args.Length < needed)
             {
                 Console.WriteLine(Usage);
                 return 2;
