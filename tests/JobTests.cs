@@ -102,7 +102,6 @@ namespace ToolchainTests
             domain.SetData("folder", Folder);
             domain.DoCallBack(CountOutputFiles);
             Assert.Equal(0, domain.GetData("count"));
-            AppDomain.Unload(domain);
         }
 
         private static void CountOutputFiles()
