@@ -1,6 +1,5 @@
-// The IDE's part, which the plug-in is loaded by and which cannot be had here: a plain stand-in
-// that loads the plug-in with MEF and hands it a toolchain service, an automation object (DTE)
-// with the active project and configuration, and a project handle over a .cproj file.
+// Stand-in for the IDE, which cannot be had here: loads the plug-in with MEF and hands it a
+// toolchain service, an automation object (DTE) and a project handle over a .cproj file.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,9 +14,6 @@ using Atmel.Studio.Services;
 
 namespace IdeHost
 {
-    /// <summary>
-    /// Loads ToolchainProvider.dll with MEF and answers the toolchain service's requests.
-    /// </summary>
     public class Host : IToolchainService
     {
         public IList<IToolchainFactory> Factories { get; private set; }
@@ -59,9 +55,6 @@ namespace IdeHost
         }
     }
 
-    /// <summary>
-    /// The automation object: the active project is the one the command works on.
-    /// </summary>
     public class Dte
     {
         public DteProject ActiveProject { get; set; }
@@ -95,9 +88,27 @@ namespace IdeHost
                     new DteProperty("ToolchainName", _project.ToolchainName),
                     new DteProperty("ToolchainSettings", _project.GetProperty("ToolchainSettings", ConfigurationName)),
                     new DteProperty("FullPath", _project.ProjectFolder),
-                    new DteProperty("ToolInstanceInfo", new ToolInstanceInfo(_project)),
+                    new DteProperty("ToolInstanceInfo", this),
                 };
             }
+        }
+
+        // The ToolInstanceInfo property: the project's programmer, from its avrtool,
+        // InterfaceName and IspClock settings.
+        public string getToolType(object tool)
+        {
+            return _project.GetProperty("avrtool");
+        }
+
+        public object GetToolOptions(object tool)
+        {
+            var interfaceProperties = new Dictionary<string, object>();
+            string clock = _project.GetSetting("IspClock");
+            if (!string.IsNullOrEmpty(clock))
+            {
+                interfaceProperties["IspClock"] = clock;
+            }
+            return new Dictionary<string, object> { { "InterfaceName", _project.GetSetting("InterfaceName") }, { "InterfaceProperties", interfaceProperties } };
         }
 
         public IEnumerator GetEnumerator()
@@ -125,39 +136,7 @@ namespace IdeHost
         public object Value { get; set; }
     }
 
-    /// <summary>
-    /// The project's debugger or programmer: its type is the project's avrtool, its options the
-    /// tool's InterfaceName and InterfaceProperties/IspClock settings.
-    /// </summary>
-    public class ToolInstanceInfo
-    {
-        private readonly CProject _project;
-
-        public ToolInstanceInfo(CProject project)
-        {
-            _project = project;
-        }
-
-        public string getToolType(object tool)
-        {
-            return _project.GetProperty("avrtool");
-        }
-
-        public object GetToolOptions(object tool)
-        {
-            var interfaceProperties = new Dictionary<string, object>();
-            string clock = _project.GetSetting("IspClock");
-            if (!string.IsNullOrEmpty(clock))
-            {
-                interfaceProperties["IspClock"] = clock;
-            }
-            return new Dictionary<string, object> { { "InterfaceName", _project.GetSetting("InterfaceName") }, { "InterfaceProperties", interfaceProperties } };
-        }
-    }
-
-    /// <summary>
-    /// A project handle over a .cproj (MSBuild) file; every change is saved at once.
-    /// </summary>
+    // A project handle over a .cproj (MSBuild) file; every change is saved at once.
     public class CProject : IProjectHandle
     {
         private static readonly XNamespace Ns = "http://schemas.microsoft.com/developer/msbuild/2003";
@@ -189,8 +168,8 @@ namespace IdeHost
 
         public string GetProperty(string name, string configuration = null)
         {
-            XElement group = Group(configuration) ?? Group(null);
-            return (string)group.Element(Ns + name) ?? (configuration != null ? GetProperty(name) : null);
+            // A property missing from the configuration's group comes from the common group.
+            return (string)Group(configuration)?.Element(Ns + name) ?? (configuration != null ? GetProperty(name) : null);
         }
 
         // A tool setting anywhere in the project file.
@@ -211,9 +190,7 @@ namespace IdeHost
             _document.Save(_path);
         }
 
-        /// <summary>
-        /// Writes a new project of this toolchain with one C file, importing the build targets.
-        /// </summary>
+        // A new project of this toolchain with one C file, importing the build targets.
         public static CProject Create(string folder, string name, string device, string file)
         {
             string path = Path.Combine(folder, name + ".cproj");

@@ -1,4 +1,4 @@
-// The example's commands: each one job of the plug-in, started the way the IDE starts it.
+// The stand-in IDE's commands: each one job of the plug-in, started as the IDE starts it.
 using System;
 using System.IO;
 using System.Threading;
@@ -46,16 +46,13 @@ namespace IdeHost
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "main.c"), "void main(void)\n{\n    while (1)\n    {\n    }\n}\n");
             CProject project = CProject.Create(folder, name, device, "main.c");
-            Open(host, Path.Combine(folder, name + ".cproj"), "Debug");
+            host.Dte.ActiveProject = new DteProject(project, "Debug");
             foreach (ATProjectListener listener in host.Listeners)
                 listener.OnProjectCreated(new ProjectCreatedEventArgs { ProjectHandle = project });
             return project;
         }
 
-        /// <summary>
-        /// Builds the target in this process, as the IDE does; then the solution view asks the
-        /// toolchain for the output files and the dependencies, which opens the call tree window.
-        /// </summary>
+        // Builds in this process, as the IDE does, and gives the toolchain's solution view.
         public static bool Build(Host host, string cproj, string configuration, string target, string files, ILogger logger, out INavigationViewInformation view)
         {
             CProject project = Open(host, cproj, configuration);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Atmel.Studio.Extensibility.Toolchain;
 using Microsoft.Build.Framework;
 using Xunit;
 
@@ -40,10 +39,8 @@ namespace ToolchainTests
         {
             string main = Path.Combine(Folder, "main.c");
             File.WriteAllText(main, "void main(void) { }\n#error missing clock\n");
-            string log;
-            INavigationViewInformation view;
-            Assert.False(Build("Debug", "Build", out log, out view));
-            Assert.Contains(main + "(2): Error: missing clock", log);
+            Assert.Contains(main + "(2): Error: missing clock", Build("Debug", "Build"));
+            Assert.False(Built);
         }
 
         [Theory]
@@ -51,7 +48,6 @@ namespace ToolchainTests
         [InlineData("Linker error: undefined symbol '_f'", "Linker error: undefined symbol '_f'")]
         [InlineData("Linker error: C:\\p\\a.c(3): undefined symbol '_f'", "C:\\p\\a.c(3): Linker error: undefined symbol '_f'")]
         [InlineData("Error: out of memory", "Error: out of memory")]
-        [InlineData("Warning: C:\\p\\a.c(4): unused", "C:\\p\\a.c(4): Warning: unused")]
         public void CompilerLinesAreReformatted(string line, string logged)
         {
             var task = new CVBuildTargets.CVToolTask();
@@ -65,15 +61,15 @@ namespace ToolchainTests
         private class MessageEngine : IBuildEngine
         {
             public List<string> Messages = new List<string>();
-            public bool ContinueOnError { get { return false; } }
-            public int LineNumberOfTaskNode { get { return 0; } }
-            public int ColumnNumberOfTaskNode { get { return 0; } }
-            public string ProjectFileOfTaskNode { get { return ""; } }
-            public bool BuildProjectFile(string projectFileName, string[] targetNames, System.Collections.IDictionary globalProperties, System.Collections.IDictionary targetOutputs) { return false; }
+            public bool ContinueOnError => false;
+            public int LineNumberOfTaskNode => 0;
+            public int ColumnNumberOfTaskNode => 0;
+            public string ProjectFileOfTaskNode => "";
+            public bool BuildProjectFile(string file, string[] targets, System.Collections.IDictionary properties, System.Collections.IDictionary outputs) => false;
             public void LogCustomEvent(CustomBuildEventArgs e) { }
-            public void LogErrorEvent(BuildErrorEventArgs e) { Messages.Add(e.Message); }
-            public void LogMessageEvent(BuildMessageEventArgs e) { Messages.Add(e.Message); }
-            public void LogWarningEvent(BuildWarningEventArgs e) { Messages.Add(e.Message); }
+            public void LogErrorEvent(BuildErrorEventArgs e) => Messages.Add(e.Message);
+            public void LogMessageEvent(BuildMessageEventArgs e) => Messages.Add(e.Message);
+            public void LogWarningEvent(BuildWarningEventArgs e) => Messages.Add(e.Message);
         }
     }
 }

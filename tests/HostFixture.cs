@@ -9,10 +9,7 @@ using Microsoft.Win32;
 
 namespace ToolchainTests
 {
-    /// <summary>
-    /// The example's IDE stand-in, with ToolsDir pointed at the compiler stand-in built beside the
-    /// tests, and a new project of this toolchain for each test.
-    /// </summary>
+    // The example's IDE, ToolsDir at the compiler stand-in beside the tests, a new project a test.
     public abstract class HostTests
     {
         protected static readonly string BinDir = Path.GetDirectoryName(typeof(HostTests).Assembly.Location);
@@ -41,21 +38,16 @@ namespace ToolchainTests
             File.AppendAllText(Path.Combine(Folder, "blink.prj"), text.Replace("\n", "\r\n"));
         }
 
-        protected bool Build(string configuration, string target, out string log, out INavigationViewInformation view, string files = null)
-        {
-            var text = new StringBuilder();
-            bool result = Program.Build(Host, Path.Combine(Folder, "blink.cproj"), configuration, target, files,
-                new ConsoleLogger(LoggerVerbosity.Normal, s => text.Append(s), c => { }, () => { }), out view);
-            log = text.ToString();
-            return result;
-        }
+        protected bool Built;
+        protected INavigationViewInformation View;
 
+        // Builds the test's project and returns the MSBuild log.
         protected string Build(string configuration, string target, string files = null)
         {
-            string log;
-            INavigationViewInformation view;
-            Build(configuration, target, out log, out view, files);
-            return log;
+            var log = new StringBuilder();
+            Built = Program.Build(Host, Path.Combine(Folder, "blink.cproj"), configuration, target, files,
+                new ConsoleLogger(LoggerVerbosity.Normal, s => log.Append(s), c => { }, () => { }), out View);
+            return log.ToString();
         }
     }
 }

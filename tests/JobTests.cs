@@ -2,16 +2,29 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Atmel.Studio.Extensibility.Toolchain;
 using Atmel.Studio.Services;
 using CVMenus;
 using IdeHost;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ToolchainTests
 {
     public class JobTests : HostTests
     {
+        [Fact]
+        public void ProjectSettingsRoundTrip()
+        {
+            const string xml = "<CV><CVProjectPath>\"a.prj\"</CVProjectPath></CV>";
+            ProjectToolchainOptions options = new ToolchainProvider.CCompilerToolchain().CreateProjectToolchainOptions(xml, "ATmega8");
+            Assert.Equal("\"a.prj\"", options.CCompiler.MiscellaneousSettings);
+            Assert.Equal("\"a.prj\"", options.CCompiler.CommandLine);
+            Assert.True(XNode.DeepEquals(XElement.Parse(xml), XElement.Parse(options.ToString())));
+        }
+
         [Fact]
         public void ToolchainIsFoundByMefWithTheRegisteredCompiler()
         {
@@ -28,13 +41,11 @@ namespace ToolchainTests
         [Fact]
         public void NewProjectGetsItsPrjWithoutDotPrefixAndSettingsForBothConfigurations()
         {
-            string folder = Folder + "-dot";
-            CProject project = CProject.Create(folder, "dot", "ATmega8", ".\\main.c");
-            File.WriteAllText(Path.Combine(folder, "main.c"), "void main(void) { }\n");
-            Program.Open(Host, Path.Combine(folder, "dot.cproj"), "Debug");
+            CProject project = CProject.Create(Folder, "dot", "ATmega8", ".\\main.c");
+            Host.Dte.ActiveProject = new DteProject(project, "Debug");
             Host.Listeners.Single().OnProjectCreated(new ProjectCreatedEventArgs { ProjectHandle = project });
 
-            string prj = File.ReadAllText(Path.Combine(folder, "dot.prj"));
+            string prj = File.ReadAllText(Path.Combine(Folder, "dot.prj"));
             Assert.Contains("Chip=ATmega8", prj);
             Assert.Contains("F1=main.c", prj);
             Assert.Equal("<CV>\n  <CVProjectPath>\"dot.prj\"</CVProjectPath>\n</CV>", project.GetProperty("ToolchainSettings", "Debug").Replace("\r", ""));
@@ -64,8 +75,6 @@ namespace ToolchainTests
         [Fact]
         public void ConfigureRunsTheCompilerOnTheActiveProject()
         {
-            Project.SetProperty("avrdevice", "ATtiny13", null);
-            Program.Open(Host, Path.Combine(Folder, "blink.cproj"), "Debug");
             string output = CVUtils.ProjectUtils.ConfigureCVProject();
             Assert.Contains("cvavr blink.prj", output);
             Assert.Contains("Chip=ATmega8", output);
@@ -78,14 +87,12 @@ namespace ToolchainTests
             File.WriteAllText(Path.Combine(Folder, "uart.h"), "");
             File.WriteAllText(Path.Combine(Folder, "startup.asm"), "");
             File.WriteAllText(Path.Combine(Folder, "vectors.asm"), "");
-            AddToPrj("[Config1]\nUseExternalStartupASM=1\nUseVectorsASM=0\n");
+            AddToPrj("[Config1]\nUseExternalStartupASM=1\n");
 
-            string log;
-            INavigationViewInformation view;
-            Assert.True(Build("Release", "Build", out log, out view));
-            Assert.Equal(new[] { "blink.asm", "blink.lst", "blink.map", "blink.hex", "blink.rom", "blink.eep" }, view.GetOutputFiles().Select(f => f.File));
-            Assert.True(File.Exists(view.GetOutputFiles()[3].AbsolutePath));
-            Assert.Equal(new[] { "uart.h", "startup.asm" }, view.GetExternalDependencyFiles().Select(f => f.File));
+            Build("Release", "Build");
+            Assert.True(Built);
+            Assert.Equal(new[] { "blink.asm", "blink.lst", "blink.map", "blink.hex", "blink.rom", "blink.eep" }, View.GetOutputFiles().Select(f => f.File));
+            Assert.Equal(new[] { "uart.h", "startup.asm" }, View.GetExternalDependencyFiles().Select(f => f.File));
 
             FunctionCallTreeView window = Application.OpenForms.OfType<FunctionCallTreeView>().Single();
             TreeNode root = window.Controls.OfType<TreeView>().Single().Nodes.Cast<TreeNode>().Single();

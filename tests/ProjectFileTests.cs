@@ -13,22 +13,9 @@ namespace ToolchainTests
     public class ProjectFileTests : HostTests
     {
         [Fact]
-        public void GetCVPrjConfigLoadsTheChosenConfiguration()
-        {
-            AddToPrj("[Config0]\nExeDir=D\\Exe\nListDir=D\\List\nUseVectorsASM=1\n[Config1]\nExeDir=R\\Exe\nListDir=R\\List\nUseExternalStartupASM=1\n");
-            CVAVRConfig.PrjPath = Path.Combine(Folder, "blink.prj");
-            CVAVRConfig.PrjDir = Folder;
-            CVAVRConfig.GetCVPrjConfig(1);
-            Assert.Equal(new object[] { Path.Combine(Folder, "R\\List"), Path.Combine(Folder, "R\\Exe"), true, false },
-                new object[] { CVAVRConfig.List, CVAVRConfig.Bin, CVAVRConfig.UseExternalStartupASM, CVAVRConfig.UseVectorsASM });
-            CVAVRConfig.GetCVPrjConfig(0);
-            Assert.Equal(new object[] { Path.Combine(Folder, "D\\List"), false, true },
-                new object[] { CVAVRConfig.List, CVAVRConfig.UseExternalStartupASM, CVAVRConfig.UseVectorsASM });
-        }
-
-        [Fact]
         public void PrjFileUpdaterWritesWhatGetCVPrjConfigReadsBack()
         {
+            AddToPrj("[Config0]\nUseVectorsASM=1\n[Config1]\nUseExternalStartupASM=1\n");
             Program.Open(Host, Path.Combine(Folder, "blink.cproj"), "Debug");
             var updater = new PrjFileUpdater("\"blink.prj\"");
             updater.SetFileList(new List<string> { "a.c", "b.c", "c.c" });
@@ -38,16 +25,18 @@ namespace ToolchainTests
             Assert.Contains("F2=b.c", PrjText);
             Assert.DoesNotContain("F3=", PrjText);
             CVAVRConfig.GetCVPrjConfig(1);
-            Assert.Equal(Path.Combine(Folder, "Release\\List"), CVAVRConfig.List);
-            Assert.Equal(Path.Combine(Folder, "Release\\Exe"), CVAVRConfig.Bin);
+            Assert.Equal(new object[] { Path.Combine(Folder, "Release\\List"), Path.Combine(Folder, "Release\\Exe"), true, false },
+                new object[] { CVAVRConfig.List, CVAVRConfig.Bin, CVAVRConfig.UseExternalStartupASM, CVAVRConfig.UseVectorsASM });
+            CVAVRConfig.GetCVPrjConfig(0);
+            Assert.Equal(new object[] { Path.Combine(Folder, "Debug\\List"), false, true },
+                new object[] { CVAVRConfig.List, CVAVRConfig.UseExternalStartupASM, CVAVRConfig.UseVectorsASM });
         }
 
         [Fact]
         public void CallTreeHasTheUncalledFunctionsAsRootsAndShowsRecursionOnce()
         {
-            AddToPrj("[Config0]\nListDir=List\n");
-            CVAVRConfig.PrjPath = Path.Combine(Folder, "blink.prj");
-            CVAVRConfig.PrjDir = Folder;
+            Program.Open(Host, Path.Combine(Folder, "blink.cproj"), "Debug");
+            new PrjFileUpdater("blink.prj").SetOutputDirectories();
             CVAVRConfig.GetCVPrjConfig(0);
             Directory.CreateDirectory(CVAVRConfig.List);
             File.WriteAllText(Path.Combine(CVAVRConfig.List, "blink.asm"),

@@ -1,5 +1,5 @@
-// Stand-in for the IDE's toolchain API (Atmel.Studio.Extensibility.Toolchain): the solution view,
-// build and device information types, with only the members that the plug-in and the example use.
+// Stand-in for the IDE's toolchain API (solution view, build, device and packages types): only
+// what is called.
 using System.Collections.Generic;
 
 namespace Atmel.Studio.Extensibility.Toolchain
@@ -21,7 +21,6 @@ namespace Atmel.Studio.Extensibility.Toolchain
 
     public interface INavigationViewInformation
     {
-        IList<LabelsNavigationViewData> GetLabels();
         IList<OutputNavigationViewData> GetOutputFiles();
         IList<DependenciesNavigationViewData> GetExternalDependencyFiles();
     }
@@ -38,26 +37,12 @@ namespace Atmel.Studio.Extensibility.Toolchain
         public bool IsWarning { get; set; }
     }
 
-    public interface IBuildOutputLogParser
-    {
-        bool IsLineRecognized(string text);
-        BuildOutputLogMessage ParseLine(string text);
-    }
+    // Implemented by the plug-in; nothing here calls their members.
+    public interface IBuildOutputLogParser { }
 
-    public interface IBuildInformation
-    {
-        IBuildOutputLogParser GetBuildLogOutputParser();
-        IEnumerable<BuildActivity> GetCustomBuildActivities(string toolchainSettings, string deviceName);
-    }
+    public interface IBuildInformation { }
 
-    public interface IDeviceSupportInformation
-    {
-        IEnumerable<string> GetAdditionalSourceFiles(string deviceName);
-        IEnumerable<string> GetIncludeFileNames(string deviceName);
-        IEnumerable<string> GetSupportedToolchainLibraries(string deviceName);
-        string GetToolchainFriendlyDeviceName(string name);
-        bool IsSupported(string deviceName);
-    }
+    public interface IDeviceSupportInformation { }
 }
 
 namespace Atmel.Studio.Library.Toolchain
@@ -65,9 +50,7 @@ namespace Atmel.Studio.Library.Toolchain
     using System.Linq;
     using Atmel.Studio.Extensibility.Toolchain;
 
-    /// <summary>
-    /// Stand-in for the IDE's packages manager: holds the packages of one toolchain by flavour.
-    /// </summary>
+    // Holds the packages of one toolchain by flavour.
     public class AtmelToolchainPackagesManager : IToolchainPackagesManager
     {
         private readonly ToolchainPackage[] _packages;

@@ -1,6 +1,5 @@
-// Stand-in for the IDE's services API (Atmel.Studio.Services): the project listener, its event
-// arguments, the project handle and the service provider through which the host hands in its
-// toolchain service and its automation object. Only what the plug-in and the example call.
+// Stand-in for the IDE's services API (project listener, project handle, service provider): only
+// what is called.
 using System.Collections.Generic;
 using Atmel.Studio.Extensibility.Toolchain;
 
@@ -32,9 +31,7 @@ namespace Atmel.Studio.Services
         public IProjectHandle ProjectHandle { get; set; }
     }
 
-    /// <summary>
-    /// The host calls each listener on these project events; the base handlers do nothing.
-    /// </summary>
+    // The host calls each listener on these project events; the base handlers do nothing.
     public abstract class ATProjectListener
     {
         public virtual void OnDeviceChanged(DeviceChangedEventArgs args) { }
@@ -47,9 +44,7 @@ namespace Atmel.Studio.Services
         ICCompilerToolchain GetCCompilerToolchain(string name, string flavour);
     }
 
-    /// <summary>
-    /// What the host hands in: its toolchain service and its automation object (DTE).
-    /// </summary>
+    // What the host hands in: its toolchain service and its automation object (DTE).
     public static class ATServiceProvider
     {
         public static IToolchainService ToolchainService { get; set; }

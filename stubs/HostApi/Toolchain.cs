@@ -1,6 +1,4 @@
-// Stand-in for the IDE's toolchain API (Atmel.Studio.Extensibility.Toolchain): the host program
-// cannot be had here, so this holds only the types and members that the plug-in and the example
-// call.
+// Stand-in for the IDE's toolchain API, which cannot be had here: only what is called.
 using System;
 using System.Collections.Generic;
 
@@ -14,8 +12,7 @@ namespace Atmel.Studio.Extensibility.Toolchain
     [AttributeUsage(AttributeTargets.Class)]
     public class SupportedLanguagesAttribute : Attribute
     {
-        public SupportedLanguagesAttribute(Language[] languages) { Languages = languages; }
-        public Language[] Languages { get; private set; }
+        public SupportedLanguagesAttribute(Language[] languages) { }
     }
 
     public interface IToolchain { }
@@ -32,10 +29,7 @@ namespace Atmel.Studio.Extensibility.Toolchain
         PreprocessingAssemblerToolInformation PreprocessingAssembler { get; }
         ArchiverToolInformation Archiver { get; }
         ProjectToolchainOptions CreateProjectToolchainOptions(string toolchainSettings, string deviceName);
-        IToolchainOptionsControlProvider GetToolchainOptionsControlProvider();
         INavigationViewInformation GetNavigationViewInformationProvider(string outputDirectory, string outputType, string outputFile);
-        IBuildInformation GetBuildInformationProvider();
-        IDeviceSupportInformation GetDeviceSupportInformationProvider();
         string GetToolVersion(string toolName);
         void Setup(ToolchainPackage package);
     }
@@ -58,11 +52,9 @@ namespace Atmel.Studio.Extensibility.Toolchain
         public ToolchainPackage(string flavour, string path, bool isDefault)
         {
             Flavour = flavour;
-            Path = path;
             IsDefault = isDefault;
         }
         public string Flavour { get; private set; }
-        public string Path { get; private set; }
         public bool IsDefault { get; private set; }
     }
 
@@ -71,13 +63,11 @@ namespace Atmel.Studio.Extensibility.Toolchain
         public ToolchainInfo(string name, Version version, Platform platform, Language language, string displayName)
         {
             Name = name;
-            Version = version;
             Platform = platform;
             Language = language;
             DisplayName = displayName;
         }
         public string Name { get; private set; }
-        public Version Version { get; private set; }
         public Platform Platform { get; private set; }
         public Language Language { get; private set; }
         public string DisplayName { get; private set; }
@@ -86,7 +76,6 @@ namespace Atmel.Studio.Extensibility.Toolchain
     public class ToolInformation
     {
         public string FullPath { get; set; }
-        public string Name { get; set; }
     }
     public class CCompilerToolInformation : ToolInformation { }
     public class LinkerToolInformation : ToolInformation { }
@@ -94,35 +83,28 @@ namespace Atmel.Studio.Extensibility.Toolchain
     public class PreprocessingAssemblerToolInformation : ToolInformation { }
     public class ArchiverToolInformation : ToolInformation { }
 
-    /// <summary>
-    /// Builds tool information whose FullPath is the path given; the extensions and the other
-    /// arguments describe the tool to the IDE and are not kept here.
-    /// </summary>
+    // Builds tool information whose FullPath is the path given; the rest is not kept.
     public abstract class ToolchainComponentFactory
     {
-        static T Create<T>(string path, string name) where T : ToolInformation, new()
-        {
-            return new T { FullPath = path, Name = name };
-        }
         protected CCompilerToolInformation CreateCCompilerInformation(string path, string[] inputExtensions, string outputExtension, string name)
         {
-            return Create<CCompilerToolInformation>(path, name);
+            return new CCompilerToolInformation { FullPath = path };
         }
         protected LinkerToolInformation CreateLinkerInformation(string path, string[] inputExtensions, string outputExtension, string name, string outputPrefix)
         {
-            return Create<LinkerToolInformation>(path, name);
+            return new LinkerToolInformation { FullPath = path };
         }
         protected ArchiverToolInformation CreateArchiverInformation(string path, string[] inputExtensions, string outputExtension, string name, string outputPrefix)
         {
-            return Create<ArchiverToolInformation>(path, name);
+            return new ArchiverToolInformation { FullPath = path };
         }
         protected AssemblerToolInformation CreateAssemblerInformation(string path, string[] inputExtensions, string outputExtension, string name, string listExtension)
         {
-            return Create<AssemblerToolInformation>(path, name);
+            return new AssemblerToolInformation { FullPath = path };
         }
         protected PreprocessingAssemblerToolInformation CreatePreprocessingAssemblerInformation(string path, string[] inputExtensions, string outputExtension, string name)
         {
-            return Create<PreprocessingAssemblerToolInformation>(path, name);
+            return new PreprocessingAssemblerToolInformation { FullPath = path };
         }
     }
 
@@ -137,11 +119,6 @@ namespace Atmel.Studio.Extensibility.Toolchain
         public virtual CCompilerOptions CCompiler { get; set; }
     }
 
-    public interface IToolchainOptionsControlProvider
-    {
-        void Load(string projectToolchainOptionsString, IDictionary<string, string> replacements);
-        string GetToolchainOptionsToSave();
-        System.Windows.Controls.UserControl ToolchainOptionsControl { get; }
-        event EventHandler<EventArgs> ToolchainPropertyChanged;
-    }
+    // The options page is WPF, which does not run here: nothing calls its members.
+    public interface IToolchainOptionsControlProvider { }
 }

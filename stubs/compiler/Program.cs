@@ -1,14 +1,9 @@
-// Stand-in for the external C compiler (cvavr.exe), which cannot be had here. It works on the
-// project (.prj) file named by its first argument, relative to the working folder:
-//   <prj> -n <device> <file>   writes a new project for the device with that file
-//   <prj> -d <device>          changes the project's chip
-//   <prj> -b|-ba [-dbg|-rel]   checks the files of [Files] (#error and #warning lines), lists
-//                              their #include "..." headers in [HeadersList], and, without
-//                              errors, writes the list and exe files of the configuration
-//   <prj> -cl [-dbg|-rel]      deletes those files
-//   <prj> -s <files>           checks only the files given
-//   <prj>                      prints the project's chip and files
-// Programmer switches (-p, -com, -pi, -sck) are printed with the command line, not acted on.
+// Stand-in for the external C compiler (cvavr.exe), which cannot be had here. Its first argument
+// is the project (.prj) file: -n <device> <file> writes a new project, -d <device> sets the chip,
+// -b/-ba (-dbg/-rel) checks the files of [Files] for #error/#warning, lists their #include "..."
+// headers and, without errors, writes the configuration's list and exe files; -cl deletes them,
+// -s <files> checks those files only, no switch prints the chip and files. Programmer switches
+// are printed with the command line, not acted on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,27 +47,21 @@ static class Program
     }
 
     // Prints the #error and #warning lines of a source file; true when there was an error.
-    static bool Check(string file)
+    static bool Check(string path, string text)
     {
-        string path = InProject(file);
-        string[] lines = File.ReadAllLines(path);
         bool error = false;
-        for (int i = 0; i < lines.Length; i++)
+        foreach (Match m in Regex.Matches(text, @"^[ \t]*#[ \t]*(error|warning)\b[ \t]*(.*?)\r?$", RegexOptions.Multiline))
         {
-            Match m = Regex.Match(lines[i], @"^\s*#\s*(error|warning)\b\s*(.*)$");
-            if (m.Success)
-            {
-                error |= m.Groups[1].Value == "error";
-                Console.WriteLine((m.Groups[1].Value == "error" ? "Error: " : "Warning: ") + path + "(" + (i + 1) + "): " + m.Groups[2].Value);
-            }
+            error |= m.Groups[1].Value == "error";
+            int line = text.Take(m.Index).Count(c => c == '\n') + 1;
+            Console.WriteLine((m.Groups[1].Value == "error" ? "Error: " : "Warning: ") + path + "(" + line + "): " + m.Groups[2].Value);
         }
         return error;
     }
 
     // One "_f:" label for each function defined in the file, one "RCALL _g" for each call in it.
-    static void Assemble(string file, StringBuilder asm)
+    static void Assemble(string text, StringBuilder asm)
     {
-        string text = File.ReadAllText(InProject(file));
         text = Regex.Replace(text, @"/\*.*?\*/|//[^\n]*|^\s*#[^\n]*|""(\\.|[^""\\])*""|'(\\.|[^'\\])*'", " ", RegexOptions.Singleline | RegexOptions.Multiline);
         int depth = 0, bodyStart = 0, declStart = 0;
         string function = null;
@@ -138,8 +127,8 @@ static class Program
         }
         else if (switches.Contains("-s"))
         {
-            foreach (string file in switches.Skip(switches.IndexOf("-s") + 1).TakeWhile(s => !s.StartsWith("-")).SelectMany(s => s.Split(';')))
-                error |= Check(file);
+            foreach (string path in switches.Skip(switches.IndexOf("-s") + 1).TakeWhile(s => !s.StartsWith("-")).SelectMany(s => s.Split(';')).Select(InProject))
+                error |= Check(path, File.ReadAllText(path));
         }
         else if (switches.Contains("-b") || switches.Contains("-ba"))
         {
@@ -149,13 +138,14 @@ static class Program
             var asm = new StringBuilder("; " + name + ".asm from " + string.Join(", ", files) + Environment.NewLine);
             for (int i = 0; i < files.Count; i++)
             {
-                error |= Check(files[i]);
-                var headers = Regex.Matches(File.ReadAllText(InProject(files[i])), @"^\s*#\s*include\s*""([^""]+)""", RegexOptions.Multiline);
+                string path = InProject(files[i]), text = File.ReadAllText(path);
+                error |= Check(path, text);
+                var headers = Regex.Matches(text, @"^\s*#\s*include\s*""([^""]+)""", RegexOptions.Multiline);
                 Write("Header" + (i + 1), null, null);
                 Write("Header" + (i + 1), "Files", headers.Count.ToString());
                 for (int j = 0; j < headers.Count; j++)
                     Write("Header" + (i + 1), "F" + (j + 1), headers[j].Groups[1].Value);
-                Assemble(files[i], asm);
+                Assemble(text, asm);
             }
             if (!error)
             {

@@ -1,7 +1,6 @@
-/* Stand-in for the two Windows kernel32 profile (INI file) functions that the code imports with
- * [DllImport("kernel32")]. Built into libkernel32.so beside the assemblies, where Mono looks for
- * it. Sections and keys match without regard to case; a missing key gives the default; a write
- * creates the file, the section or the key, and a null key deletes the whole section. */
+/* Stand-in for the Windows INI functions the code imports from kernel32, built into
+ * libkernel32.so. Sections and keys match without regard to case; a missing key gives the
+ * default; a write creates the file, section or key; a null key deletes the section. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>

@@ -66,14 +66,12 @@ namespace CVMenus
                     }
                 }
             }
-            _tree.BeginUpdate();
             _tree.Nodes.Clear();
             foreach (string function in calls.Keys.Where(f => !calls.Any(c => c.Key != f && c.Value.Contains(f))))
             {
                 _tree.Nodes.Add(CreateNode(function, calls, new List<string>()));
             }
             _tree.ExpandAll();
-            _tree.EndUpdate();
         }
 
         // A function already on the path from the root is shown once more, without its calls.

@@ -16,12 +16,6 @@ namespace ToolchainProvider
         [DllImport("kernel32")]
         private static extern uint GetPrivateProfileString(string section, string key, string lpDefault, StringBuilder lpReturnedString, uint nSize, string filePath);
 
-        static CVAVRConfig()
-        {
-            ClearOutputFiles = true;
-            ClearDependencyFiles = true;
-        }
-
         public static string CVAVRExePath { get; set; }
 
         // The version stored in the compiler's executable.
@@ -45,8 +39,8 @@ namespace ToolchainProvider
         public static bool UseVectorsASM { get; private set; }
 
         // Nothing is listed in the solution view until a configuration has been loaded.
-        public static bool ClearOutputFiles { get; private set; }
-        public static bool ClearDependencyFiles { get; private set; }
+        public static bool ClearOutputFiles { get; private set; } = true;
+        public static bool ClearDependencyFiles { get; private set; } = true;
 
         private static string ReadPrj(string section, string key)
         {
