@@ -94,7 +94,7 @@ namespace IdeHost
         }
 
         // The ToolInstanceInfo property: the project's programmer, from its avrtool,
-        // InterfaceName and IspClock settings.
+        // InterfaceName, COMPort and IspClock settings.
         public string getToolType(object tool)
         {
             return _project.GetProperty("avrtool");
@@ -108,7 +108,7 @@ namespace IdeHost
             {
                 interfaceProperties["IspClock"] = clock;
             }
-            return new Dictionary<string, object> { { "InterfaceName", _project.GetSetting("InterfaceName") }, { "InterfaceProperties", interfaceProperties } };
+            return new Dictionary<string, object> { { "InterfaceName", _project.GetSetting("InterfaceName") }, { "COMPort", _project.GetSetting("COMPort") ?? "" }, { "InterfaceProperties", interfaceProperties } };
         }
 
         public IEnumerator GetEnumerator()

@@ -23,7 +23,9 @@ namespace ToolchainTests
             AddToPrj("[AfterMake]\nProgrammChip=1\n");
             Project.SetProperty("avrtool", "com.atmel.avrdbg.tool.stk500", null);
             Project.SetProperty("InterfaceName", "ISP", null);
-            Assert.Contains("-b -rw -dbg -p STK500 -com  -pi ISP_PDI -sck 125000", Build("Debug", "Build"));
+            Project.SetProperty("COMPort", "COM3", null);
+            Assert.Contains("-b -rw -dbg -p STK500 -com COM3 -pi ISP_PDI -sck 125000", Build("Debug", "Build"));
+            Assert.Contains("ComPort=COM3", PrjText);
             Assert.Contains("ProgrammerType=1", PrjText);
             Assert.Contains("JTAGProgMode=0", PrjText);
             Assert.Contains("SCKFrequency=125000", PrjText);

@@ -16,20 +16,22 @@ namespace ToolchainProvider
             string strOutput = "";
             try
             {
-                Process proc = new Process();
-                proc.StartInfo.FileName = command;
-                proc.StartInfo.Arguments = parameters;
-                proc.StartInfo.UseShellExecute = false;
-                proc.StartInfo.RedirectStandardOutput = true;
-                proc.StartInfo.CreateNoWindow = true;
-                proc.StartInfo.WorkingDirectory = workdir;
-                proc.Start();
+                using (Process proc = new Process())
+                {
+                    proc.StartInfo.FileName = command;
+                    proc.StartInfo.Arguments = parameters;
+                    proc.StartInfo.UseShellExecute = false;
+                    proc.StartInfo.RedirectStandardOutput = true;
+                    proc.StartInfo.CreateNoWindow = true;
+                    proc.StartInfo.WorkingDirectory = workdir;
+                    proc.Start();
 
-                // Retrieve the results of the command.
-                strOutput = proc.StandardOutput.ReadToEnd();
+                    // Retrieve the results of the command.
+                    strOutput = proc.StandardOutput.ReadToEnd();
 
-                // Wait for command to complete.
-                proc.WaitForExit();
+                    // Wait for command to complete.
+                    proc.WaitForExit();
+                }
             }
             catch (Exception ex)
             {

@@ -471,6 +471,12 @@ namespace CVBuildTargets
                             // SetProgrammerOptions past both interface branches.
                             retInfo.ProgrammerInterface = objectInterfaceDict as string;
                         }
+                        // Programmer COM port
+                        Object objectComPort;
+                        if (toolInfoDict.TryGetValue("COMPort", out objectComPort))
+                        {
+                            retInfo.COMPort = objectComPort as string;
+                        }
                         // Programmer Interface Clock
                         Object objectInterfacePropertiesDict;
                         if (!toolInfoDict.TryGetValue("InterfaceProperties", out objectInterfacePropertiesDict))

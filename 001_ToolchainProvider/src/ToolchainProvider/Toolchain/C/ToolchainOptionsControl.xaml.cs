@@ -13,10 +13,9 @@ namespace ToolchainProvider.Toolchain.C
     public partial class ToolchainOptionsControl : UserControl
     {       
         /// <summary>
-        /// This field is static, so every control instance shares the most recently loaded project
-        /// file name.
+        /// The project file name that this control instance loaded.
         /// </summary>
-        static string CVPrjFile;
+        string CVPrjFile;
         
         public ToolchainOptionsControl()
         {
@@ -40,7 +39,7 @@ namespace ToolchainProvider.Toolchain.C
         public string SettingToSave()
         {
             var compilerOptions = new CVProjectToolchainOptions();
-            compilerOptions.CCompiler.MiscellaneousSettings = CVPrjFile;
+            compilerOptions.CCompiler.MiscellaneousSettings = "\"" + CVPrjFile + "\"";
             return CVProjectToolchainOptionsSerializer.GetXML(compilerOptions);
         }
     }
