@@ -85,9 +85,7 @@ namespace CVBuildTargets
 
         protected sealed override string GenerateCommandLineCommands()
         {
-            string commandLine = GetCommandLine();
-
-            return commandLine;
+            return GetCommandLine();
         }
 
         protected override string ToolName
@@ -459,17 +457,16 @@ namespace CVBuildTargets
                     if (toolTypeInfo == retInfo.ProgrammerName)
                     {
                         dynamic toolInfo = info.GetToolOptions(null);
-                        Dictionary<string, Object> toolInfoDict;
-                        toolInfoDict = toolInfo as Dictionary<string, Object>;
+                        var toolInfoDict = toolInfo as Dictionary<string, Object>;
                         if (toolInfoDict == null)
                             break;
                         // Programmer Interface
-                        Object objectInterfaceDict;
-                        if (toolInfoDict.TryGetValue("InterfaceName", out objectInterfaceDict))
+                        Object objectInterfaceName;
+                        if (toolInfoDict.TryGetValue("InterfaceName", out objectInterfaceName))
                         {
                             // A non-string value becomes null here, which sends
                             // SetProgrammerOptions past both interface branches.
-                            retInfo.ProgrammerInterface = objectInterfaceDict as string;
+                            retInfo.ProgrammerInterface = objectInterfaceName as string;
                         }
                         // Programmer COM port
                         Object objectComPort;
@@ -482,13 +479,13 @@ namespace CVBuildTargets
                         if (!toolInfoDict.TryGetValue("InterfaceProperties", out objectInterfacePropertiesDict))
                             break;
                         var interfacePropertiesDict = objectInterfacePropertiesDict as Dictionary<string, Object>;
-                        Object objectIspClockDict;
+                        Object objectIspClock;
                         // If "InterfaceProperties" is not a dictionary, the "as" cast yields null
                         // and this call throws.
-                        if (!interfacePropertiesDict.TryGetValue("IspClock", out objectIspClockDict))
+                        if (!interfacePropertiesDict.TryGetValue("IspClock", out objectIspClock))
                             break;
                         // A null or empty clock makes SetProgrammerOptions fall back to 125000.
-                        retInfo.ISPClock = objectIspClockDict as string;
+                        retInfo.ISPClock = objectIspClock as string;
                         break;
                     }
                 }
