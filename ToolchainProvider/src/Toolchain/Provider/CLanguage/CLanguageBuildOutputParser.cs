@@ -8,14 +8,8 @@ namespace Toolchain.Provider.CLanguage
     /// </summary>
     public class CLanguageBuildOutputParser : IBuildOutputLogParser
     {
-        /// <summary>
-        /// Each length equals its marker's length ("Error: " is 7 and "Warning: " is 9); change
-        /// both together.
-        /// </summary>
         const string ErrorMarker = "Error: ";                      // Pattern CVAVR uses for errors
         const string WarningMarker = "Warning: ";                  // Pattern CVAVR uses for Warning
-        const int ErrorLength = 7;                                 // Length of string Error
-        const int WarningLength = 9;                               // Length of string Warning
 
         public CLanguageBuildOutputParser()
         {
@@ -89,14 +83,14 @@ namespace Toolchain.Provider.CLanguage
             i = text.IndexOf(ErrorMarker);
             if (i >= 0)
             {
-                errorInfo.IsError = ParseText(i + ErrorLength, text, ref errorInfo);
+                errorInfo.IsError = ParseText(i + ErrorMarker.Length, text, ref errorInfo);
                 return errorInfo;
             }
 
             i = text.IndexOf(WarningMarker);
             if (i >= 0)
             {
-                errorInfo.IsWarning = ParseText(i + WarningLength, text, ref errorInfo);
+                errorInfo.IsWarning = ParseText(i + WarningMarker.Length, text, ref errorInfo);
                 return errorInfo;
             }
 
