@@ -52,10 +52,10 @@ namespace ToolchainProvider.Toolchain.C
             string sourceFilePath = fileDir + "\\" + fileName;
             if (File.Exists(sourceFilePath))
             {
-                OutputNavigationViewData outputRx = new OutputNavigationViewData();
-                outputRx.AbsolutePath = sourceFilePath;
-                outputRx.File = fileName;
-                returnList.Add(outputRx);
+                OutputNavigationViewData outputData = new OutputNavigationViewData();
+                outputData.AbsolutePath = sourceFilePath;
+                outputData.File = fileName;
+                returnList.Add(outputData);
             }
         }
 
@@ -93,11 +93,11 @@ namespace ToolchainProvider.Toolchain.C
             string sourceFilePath = CVAVRConfig.PrjDir + "\\" + fileName;
             if (File.Exists(sourceFilePath))
             {
-                DependenciesNavigationViewData dependencyRx = new DependenciesNavigationViewData();
-                dependencyRx.AbsolutePath = sourceFilePath;
-                dependencyRx.File = fileName;
-                dependencyRx.FileType = FileType.CHeader;
-                returnList.Add(dependencyRx);
+                DependenciesNavigationViewData dependencyData = new DependenciesNavigationViewData();
+                dependencyData.AbsolutePath = sourceFilePath;
+                dependencyData.File = fileName;
+                dependencyData.FileType = FileType.CHeader;
+                returnList.Add(dependencyData);
             }
         }
 
@@ -149,13 +149,13 @@ namespace ToolchainProvider.Toolchain.C
                                 string currentIncludePath = Path.GetFullPath(temp.ToString());
                                 if (File.Exists(temp.ToString()))
                                 {
-                                    DependenciesNavigationViewData returnHelper = new DependenciesNavigationViewData();
-                                    returnHelper.AbsolutePath = currentIncludePath;
-                                    returnHelper.File = Path.GetFileName (temp.ToString());
-                                    returnHelper.FileType = FileType.CHeader;
-                                    if (returnList.IndexOf(returnHelper) < 0)
+                                    DependenciesNavigationViewData headerData = new DependenciesNavigationViewData();
+                                    headerData.AbsolutePath = currentIncludePath;
+                                    headerData.File = Path.GetFileName (temp.ToString());
+                                    headerData.FileType = FileType.CHeader;
+                                    if (returnList.IndexOf(headerData) < 0)
                                     {
-                                        returnList.Add(returnHelper);   // Add dependency file
+                                        returnList.Add(headerData);   // Add dependency file
                                     }
                                 }
                             }

@@ -15,9 +15,9 @@ namespace ToolchainProvider.Toolchain.C
         public static string GetXML(CVProjectToolchainOptions toolchainOptions)
         {
             XElement root = new XElement("CV");
-            string compilerOptions = (toolchainOptions != null) && (toolchainOptions.CCompiler != null) ? toolchainOptions.CCompiler.MiscellaneousSettings : string.Empty;
-            XElement cvprojectpath = new XElement("CVProjectPath", compilerOptions);
-            root.Add(cvprojectpath);
+            string projectPath = (toolchainOptions != null) && (toolchainOptions.CCompiler != null) ? toolchainOptions.CCompiler.MiscellaneousSettings : string.Empty;
+            XElement projectPathElement = new XElement("CVProjectPath", projectPath);
+            root.Add(projectPathElement);
             return root.ToString();
         }
 
@@ -35,11 +35,11 @@ namespace ToolchainProvider.Toolchain.C
                 var rootElement = XElement.Load(reader);
                 if (rootElement != null)
                 {
-                    // compiler options element
-                    var cloptsElement = rootElement.Element("CVProjectPath");
-                    if (cloptsElement != null)
+                    // compiler project path element
+                    var projectPathElement = rootElement.Element("CVProjectPath");
+                    if (projectPathElement != null)
                     {
-                        toolchainOptions.CCompiler.MiscellaneousSettings = cloptsElement.Value;
+                        toolchainOptions.CCompiler.MiscellaneousSettings = projectPathElement.Value;
                     }
                 }
             }

@@ -29,18 +29,17 @@ namespace ToolchainProvider.Toolchain.C
 
         public void Load(string setting)
         {
-            var compilerOptions = CVProjectToolchainOptionsSerializer.GetProjectToolchainOptions(setting);
-            string tempString = compilerOptions.CCompiler.MiscellaneousSettings;
+            var toolchainOptions = CVProjectToolchainOptionsSerializer.GetProjectToolchainOptions(setting);
             // Surrounding quotes are removed and only the file name is kept, so any directory is
             // dropped when the setting is saved again.
-            CVPrjFile = Path.GetFileName(tempString.Trim('"'));
+            CVPrjFile = Path.GetFileName(toolchainOptions.CCompiler.MiscellaneousSettings.Trim('"'));
         }
 
         public string SettingToSave()
         {
-            var compilerOptions = new CVProjectToolchainOptions();
-            compilerOptions.CCompiler.MiscellaneousSettings = "\"" + CVPrjFile + "\"";
-            return CVProjectToolchainOptionsSerializer.GetXML(compilerOptions);
+            var toolchainOptions = new CVProjectToolchainOptions();
+            toolchainOptions.CCompiler.MiscellaneousSettings = "\"" + CVPrjFile + "\"";
+            return CVProjectToolchainOptionsSerializer.GetXML(toolchainOptions);
         }
     }
 }
